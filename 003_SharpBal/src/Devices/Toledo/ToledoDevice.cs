@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.IO.Ports;
+using System.Text;
+
+namespace SharpBal.Devices.Toledo
+{
+    public class ToledoDevice : BalancaDevice 
+    {
+        public ToledoDevice()
+        {
+            // decimais is set to 100 here, but the overridden handler below divides by 1000 and
+            // never uses it.
+            this.decimais = 100;
+        }
+
+        internal override void OnDataReceived(object sender, SerialDataReceivedEventArgs e)
+        {
+            try
+            {
+                if (this._serial.IsOpen)
+                {
+                    int bytesToRead = _serial.BytesToRead;
+                    byte[] bytes = new byte[bytesToRead];
+                    _serial.Read(bytes, 0, bytesToRead);
+
+                    int stxIndex = Array.FindIndex(bytes, item => item == Const.STX);
+                    List<byte> byteValidos = new List<byte>();
+                    
+                    if (stxIndex > -1)
+                    {
+                        // Scans at most 9 bytes from STX, skipping '.' (46) and STX, keeping ASCII
+                        // digits, and stopping at ETX or CR.
+                        for (var i = 0; i <= 8; i++)
+                        {
+                            int _index = stxIndex + i;
+                            
+                            if (bytesToRead <= _index)
+                                break;
+
+                            if (bytes[_index] == 46 || bytes[_index] == Const.STX)
+                                continue;
+
+                            if (bytes[_index] >= 48 && bytes[_index] <= 57)
+                                byteValidos.Add(bytes[stxIndex + i]);
+                            else if (bytes[_index] == Const.ETX || bytes[_index] == Const.CR)
+                                break;
+                        }
+                    }
+                    else
+                        return;
+
+                    // Only a 5-digit reading is accepted: "01500" becomes 1.5. Anything else is
+                    // dropped without raising ReceberPeso.
+                    if (byteValidos.Count == 5)
+                    {
+                        decimal result = decimal.Parse(Encoding.ASCII.GetString(byteValidos.ToArray())) / 1000;
+                        OnReceberPeso(result);
+
+                        if (_serial.ReadBufferSize > 0)
+                            _serial.ReadExisting();
+                    }
+                }
+            }
+            catch (Exception)
+            { 
+            
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SharpBal
+{
+    public enum ModeloEnum
+    {
+        /// <summary>
+        /// SharpBal.Devices.Filizola.FilizolaDeviceOld
+        /// </summary>
+        balFilizola,
+    }
+}
