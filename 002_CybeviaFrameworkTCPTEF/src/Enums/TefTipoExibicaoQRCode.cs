@@ -7,4 +7,5 @@ public enum TefTipoExibicaoQRCode
     /// </summary>
     PinPad = 1,
     Aplicacao = 2,
+    Texto = 3,
 }

@@ -4,7 +4,7 @@ using System.Timers;
 
 namespace SharpBal.Devices
 {
-    public partial class Device
+    public abstract partial class Device
     {
         public string UltimaResposta { get; set; }
         public decimal UltimoPesoLido { get; set; }
@@ -55,6 +55,8 @@ namespace SharpBal.Devices
 
             return string.Empty;
         }
+
+        public abstract decimal InterpretarRespostaPeso(string resposta);
 
         public virtual void LerSerial(int timeout = 2000)
         {
