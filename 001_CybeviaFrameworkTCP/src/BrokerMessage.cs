@@ -12,6 +12,7 @@ namespace Cybevia.Framework.TCP
         public string RequestId { get; init; }
         public string Component { get; init; }
         public string Function { get; init; }
+        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
         public JsonElement Payload { get; init; }
 
         public BrokerMessage()

@@ -20,10 +20,7 @@ public class TefTcpClient
     /// </summary>
     private TefConfig _config = new TefConfig { Modelo = 0 };
 
-    /// <summary>
-    /// Each read returns a new GUID, so two reads never give the same id.
-    /// </summary>
-    public string ClientId => Guid.NewGuid().ToString();
+    public string ClientId { get; } = Guid.NewGuid().ToString();
     public bool IsConnected => _client?.IsConnected ?? false;
     public string Host { get; set; }
     public int Port { get; set; } = 9820;

@@ -1,0 +1,108 @@
+using System.Text.Json;
+using Cybevia.Framework.TCP;
+using Cybevia.Stubs;
+using Xunit;
+
+namespace Cybevia.Testes;
+
+public class JsonTcpClientTestes : IDisposable
+{
+    private readonly StringWriter _pinPad = new();
+    private readonly Broker _broker;
+
+    public JsonTcpClientTestes()
+    {
+        _broker = new Broker(new StringReader(""), _pinPad);
+        _broker.Iniciar(0);
+    }
+
+    public void Dispose() => _broker.Dispose();
+
+    private async Task<JsonTcpClient> Conectar(string clientId = "teste")
+    {
+        var cliente = new JsonTcpClient(port: _broker.Porta);
+        await cliente.ConnectAsync(clientId).Limitar();
+        return cliente;
+    }
+
+    [Fact]
+    public async Task ConectaRegistraEDesconecta()
+    {
+        var cliente = await Conectar("cliente-t1");
+
+        Assert.True(cliente.IsConnected);
+        Assert.True(SpinWait.SpinUntil(() => _pinPad.ToString().Contains("Cliente registrado: cliente-t1"), Limite.Tempo));
+
+        await cliente.DisposeAsync();
+        Assert.False(cliente.IsConnected);
+    }
+
+    [Fact]
+    public async Task InicializaComponenteEErroViraApplicationException()
+    {
+        await using var cliente = await Conectar();
+
+        await cliente.InitializeComponent("TEF", new { Modelo = 1 }).Limitar();
+
+        var erro = await Assert.ThrowsAsync<ApplicationException>(() => cliente.InitializeComponent("Impressora").Limitar());
+        Assert.Equal("Componente Impressora desconhecido.", erro.Message);
+    }
+
+    [Fact]
+    public async Task EnviaERecebeRespostaComOMesmoRequestId()
+    {
+        await using var cliente = await Conectar();
+
+        var semParametros = await cliente.SendAsync("TEF", "ExibirMensagemPinPad").Limitar();
+        Assert.Equal("Error", semParametros!.Function);
+        Assert.Equal("TEF não inicializado.", semParametros.Payload.Deserialize<TcpError>()!.Message);
+
+        await cliente.InitializeComponent("TEF", new { Modelo = 2 }).Limitar();
+        var pedido = new BrokerMessage { Component = "TEF", Function = "ExibirMensagemPinPad", Payload = JsonSerializer.SerializeToElement(new { msgPinPad = "Oi" }) };
+        var resposta = await cliente.SendAsync(pedido).Limitar();
+
+        Assert.Equal(pedido.RequestId, resposta!.RequestId);
+        Assert.True(resposta.Payload.GetProperty("Value").GetBoolean());
+        Assert.Null(await cliente.SendAsync("TEF", "ExibirMensagemPinPad", new { msgPinPad = "Tchau" }, waitResponse: false).Limitar());
+    }
+
+    [Fact]
+    public async Task AtendeRequisicaoDoBrokerComSendResponse()
+    {
+        await using var cliente = await Conectar();
+        await cliente.InitializeComponent("TEF", new { Modelo = 1 }).Limitar();
+        BrokerMessage? recebida = null;
+        cliente.RegisterHandler("TEF", "QuandoEsperarOperacao", async msg =>
+        {
+            recebida = msg;
+            await cliente.SendResponse(new { RequestId = msg.RequestId, cancel = true });
+        });
+
+        var resposta = await cliente.SendAsync("TEF", "EfetuarPagamento", new { identificadorTransacao = "t4", valorPagto = 5m, modalidade = 4 }).Limitar();
+
+        Assert.Equal("Aguardando pagamento", recebida!.Payload.GetProperty("Operacao").GetString());
+        var valor = resposta!.Payload.GetProperty("Value");
+        Assert.False(valor.GetProperty("Sucesso").GetBoolean());
+        Assert.Equal("Operação cancelada.", valor.GetProperty("TextoEspecialOperador").GetString());
+    }
+
+    [Fact]
+    public async Task MensagensForaDeContextoChegamAosEventos()
+    {
+        await using var cliente = await Conectar();
+        var rejeitada = new TaskCompletionSource<BrokerMessage>();
+        var naoTratada = new TaskCompletionSource<BrokerMessage>();
+        cliente.MessageRejected += async msg => rejeitada.TrySetResult(msg);
+        cliente.UnhandledMessage += async msg => naoTratada.TrySetResult(msg);
+
+        await cliente.SendResponse(new { RequestId = "nenhum" }).Limitar();
+        var erro = await rejeitada.Task.Limitar();
+        Assert.Equal("Error", erro.Function);
+        Assert.Equal("Nenhuma pergunta aguarda esta resposta.", erro.Payload.Deserialize<TcpError>()!.Message);
+
+        await cliente.InitializeComponent("TEF", new { Modelo = 1 }).Limitar();
+        await cliente.SendAsync("TEF", "EfetuarAdministrativa", new { operacao = 3 }).Limitar();
+        var mensagem = await naoTratada.Task.Limitar();
+        Assert.Equal("QuandoExibirMensagem", mensagem.Function);
+    }
+}
