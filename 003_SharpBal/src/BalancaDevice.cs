@@ -46,7 +46,6 @@ namespace SharpBal
 
         public BalancaDevice()
         {
-            this._serial.DataReceived += new SerialDataReceivedEventHandler(this.OnDataReceived);
         }
         public SerialPort GetSerialPort()
         {
@@ -143,6 +142,7 @@ namespace SharpBal
             if (!this.Ativo)
             {
                 _serial.Open();
+                this._serial.DataReceived += new SerialDataReceivedEventHandler(this.OnDataReceived);
 
                 this.Ativo = true;
             }
