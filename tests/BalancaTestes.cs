@@ -8,6 +8,7 @@ namespace Cybevia.Testes;
 public class BalancaTestes : IDisposable
 {
     private readonly string _pasta = Directory.CreateTempSubdirectory().FullName;
+    private readonly string _porta;
     private readonly SimuladorBalanca _simulador;
 
     public BalancaTestes()
@@ -15,7 +16,8 @@ public class BalancaTestes : IDisposable
         // LerPeso and its DataReceived handler each hold a pool thread while waiting on another
         // task: with the default minimum (one per core) the third waits for thread injection.
         ThreadPool.SetMinThreads(16, 16);
-        _simulador = new SimuladorBalanca(Path.Combine(_pasta, "balanca"));
+        _porta = Path.Combine(_pasta, "balanca");
+        _simulador = new SimuladorBalanca(_porta);
     }
 
     public void Dispose()
@@ -32,7 +34,7 @@ public class BalancaTestes : IDisposable
 
     private T Configurar<T>(T device) where T : BalancaDevice
     {
-        device.Porta = Path.Combine(_pasta, "balanca");
+        device.Porta = _porta;
         device.Baudrate = 9600;
         device.Timeout = 1000;
         device.Ativar();
@@ -42,7 +44,7 @@ public class BalancaTestes : IDisposable
     [Fact]
     public void BalancaFilizolaLePesoECodigos()
     {
-        var balanca = new Balanca { Modelo = ModeloEnum.balFilizola, Port = Path.Combine(_pasta, "balanca"), Baudrate = 9600, Timeout = 1000 };
+        var balanca = new Balanca { Modelo = ModeloEnum.balFilizola, Port = _porta, Baudrate = 9600, Timeout = 1000 };
         balanca.Ativar();
 
         Assert.Equal(1.5m, Ler(balanca.LerPeso, "01500"));

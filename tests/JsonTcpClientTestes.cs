@@ -1,23 +1,11 @@
 using System.Text.Json;
 using Cybevia.Framework.TCP;
-using Cybevia.Stubs;
 using Xunit;
 
 namespace Cybevia.Testes;
 
-public class JsonTcpClientTestes : IDisposable
+public class JsonTcpClientTestes : ComBroker
 {
-    private readonly StringWriter _pinPad = new();
-    private readonly Broker _broker;
-
-    public JsonTcpClientTestes()
-    {
-        _broker = new Broker(new StringReader(""), _pinPad);
-        _broker.Iniciar(0);
-    }
-
-    public void Dispose() => _broker.Dispose();
-
     private async Task<JsonTcpClient> Conectar(string clientId = "teste")
     {
         var cliente = new JsonTcpClient(port: _broker.Porta);

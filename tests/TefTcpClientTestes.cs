@@ -2,27 +2,12 @@ using Cybevia.Framework.TCP.TEF;
 using Cybevia.Framework.TCP.TEF.Data;
 using Cybevia.Framework.TCP.TEF.Enums;
 using Cybevia.Framework.TCP.TEF.Events;
-using Cybevia.Stubs;
 using Xunit;
 
 namespace Cybevia.Testes;
 
-public class TefTcpClientTestes : IDisposable
+public class TefTcpClientTestes : ComBroker
 {
-    private readonly StringWriter _pinPad = new();
-    private Broker _broker;
-
-    public TefTcpClientTestes() => IniciarBroker("");
-
-    public void Dispose() => _broker.Dispose();
-
-    private void IniciarBroker(string entradaPinPad)
-    {
-        _broker?.Dispose();
-        _broker = new Broker(new StringReader(entradaPinPad), _pinPad);
-        _broker.Iniciar(0);
-    }
-
     private async Task<TefTcpClient> Conectar(TefModelo modelo = TefModelo.PayGoWeb, bool inicializar = true)
     {
         var tef = new TefTcpClient
