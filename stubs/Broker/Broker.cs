@@ -80,7 +80,7 @@ public class Broker : IDisposable
     private Transacao? Pendente(string? identificador)
     {
         lock (_transacoes)
-            return _transacoes.LastOrDefault(t => t.Identificador == identificador && !t.Cancelada && !t.Confirmada);
+            return _transacoes.LastOrDefault(t => t.Resposta.Finalizacao == identificador && !t.Cancelada && !t.Confirmada);
     }
 
     private TefACBrTEFResp? UltimaAprovada()
@@ -129,7 +129,7 @@ public class Broker : IDisposable
                     $"VALOR: R$ {valor}  PARCELAS: {pagamento.Parcelas}",
                     $"NSU: {nsu}  AUT: {autorizacao}")
             };
-            _transacoes.Add(new Transacao { Identificador = pagamento.IdentificadorTransacao, Resposta = resposta });
+            _transacoes.Add(new Transacao { Resposta = resposta });
             return resposta;
         }
     }
@@ -139,7 +139,6 @@ public class Broker : IDisposable
 
     private class Transacao
     {
-        public string? Identificador { get; init; }
         public TefACBrTEFResp Resposta { get; init; } = null!;
         public bool Cancelada { get; set; }
         public bool Confirmada { get; set; }
