@@ -1,5 +1,6 @@
 using Cybevia.Stubs;
 using SharpBal;
+using SharpBal.Devices.Filizola;
 using SharpBal.Devices.Toledo;
 using Xunit;
 
@@ -53,6 +54,7 @@ public class BalancaTestes : IDisposable
         Assert.Equal(-1m, Ler(balanca.LerPeso, "IIIII"));
         Assert.Equal(-2m, Ler(balanca.LerPeso, "NNNNN"));
         Assert.Equal(-10m, Ler(balanca.LerPeso, "SSSSS"));
+        Assert.Equal(1.5m, new FilizolaDeviceOld(balanca).InterpretarRespostaPeso("\u000201500\r"));
 
         balanca.Desativar();
     }
@@ -69,6 +71,12 @@ public class BalancaTestes : IDisposable
         Assert.Equal(-9m, Ler(device.LerPeso, ""));
 
         device.GetSerialPort().Close();
+
+        // With no Timeout set, a scale that does not answer still ends as a timeout.
+        var semTimeout = new BalancaDevice { Porta = _porta };
+        semTimeout.Ativar();
+        Assert.Equal(-9m, Ler(semTimeout.LerPeso, ""));
+        semTimeout.GetSerialPort().Close();
     }
 
     [Fact]

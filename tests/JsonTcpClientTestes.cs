@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json;
 using Cybevia.Framework.TCP;
 using Xunit;
@@ -52,6 +54,32 @@ public class JsonTcpClientTestes : ComBroker
         Assert.Equal(pedido.RequestId, resposta!.RequestId);
         Assert.True(resposta.Payload.GetProperty("Value").GetBoolean());
         Assert.Null(await cliente.SendAsync("TEF", "ExibirMensagemPinPad", new { msgPinPad = "Tchau" }, waitResponse: false).Limitar());
+    }
+
+    [Fact]
+    public async Task EnviosSimultaneosChegamInteirosEConexaoEncerradaFalhaOPedido()
+    {
+        // A server that reads only when the test does, so a large frame keeps the writer busy.
+        using var servidor = new TcpListener(IPAddress.Loopback, 0);
+        servidor.Start();
+        await using var cliente = new JsonTcpClient(port: ((IPEndPoint)servidor.LocalEndpoint).Port);
+        await cliente.ConnectAsync("lento").Limitar();
+        using var conexao = await servidor.AcceptTcpClientAsync().Limitar();
+        var leitor = new StreamReader(conexao.GetStream());
+        string Texto(string linha) => BrokerMessage.FromJson(linha).Payload.GetProperty("msgPinPad").GetString();
+
+        var grande = new string('a', 20_000_000);
+        var envios = Task.WhenAll(
+            cliente.SendAsync("TEF", "ExibirMensagemPinPad", new { msgPinPad = grande }, waitResponse: false),
+            cliente.SendAsync("TEF", "ExibirMensagemPinPad", new { msgPinPad = "b" }, waitResponse: false));
+        await leitor.ReadLineAsync().Limitar();
+        Assert.Equal(grande, Texto(await leitor.ReadLineAsync().Limitar()));
+        Assert.Equal("b", Texto(await leitor.ReadLineAsync().Limitar()));
+        await envios.Limitar();
+
+        var pedido = cliente.SendAsync("TEF", "ExibirMensagemPinPad");
+        conexao.Close();
+        await Assert.ThrowsAsync<IOException>(() => pedido.Limitar());
     }
 
     [Fact]

@@ -16,6 +16,7 @@ public class JsonTcpClient : IAsyncDisposable
     private readonly ConcurrentDictionary<string, TaskCompletionSource<BrokerMessage>> _pending = new();
     private ConcurrentDictionary<string, Func<BrokerMessage, Task>> _handlers = new();
     private CancellationTokenSource _cts = null!;
+    private readonly SemaphoreSlim _writeLock = new(1, 1);
 
     public string Host { get; init; } = "127.0.0.1";
     public int Port { get; init; } = 9820;
@@ -163,11 +164,28 @@ public class JsonTcpClient : IAsyncDisposable
             responseTask = tcs.Task;
         }
 
-        await _writer.WriteLineAsync(message.ToJson());
+        try
+        {
+            // One write at a time, so concurrent senders, or a handler replying from the receive
+            // loop, never interleave frames on the shared writer.
+            await _writeLock.WaitAsync();
+            try
+            {
+                await _writer.WriteLineAsync(message.ToJson());
+            }
+            finally
+            {
+                _writeLock.Release();
+            }
 
-        // Cancelling ct stops the wait but leaves the entry in _pending until a reply with that id
-        // arrives.
-        return responseTask is null ? null : await responseTask.WaitAsync(ct);
+            return responseTask is null ? null : await responseTask.WaitAsync(ct);
+        }
+        finally
+        {
+            // A failed write or a wait cancelled by ct removes the entry instead of leaving it in
+            // _pending.
+            if (responseTask != null) _pending.TryRemove(message.RequestId, out _);
+        }
     }
 
     public void RegisterHandler(string module, string function, Func<BrokerMessage, Task> handler)
@@ -187,7 +205,7 @@ public class JsonTcpClient : IAsyncDisposable
                 // without closing the stream.
                 var line = await _reader.ReadLineAsync().WaitAsync(ct);
                 // Null means the server closed the connection; the loop ends and pending requests
-                // stay incomplete.
+                // fail below.
                 if (line == null) break;
 
                 var msg = BrokerMessage.FromJson(line);
@@ -221,9 +239,15 @@ public class JsonTcpClient : IAsyncDisposable
         catch (OperationCanceledException) { }
         catch (Exception)
         {
-            // The exception ends the loop and is stored on the discarded Task.Run task, so no
-            // caller observes it.
+            // The exception ends the loop and is stored on the discarded Task.Run task; pending
+            // requests fail below.
             throw;
+        }
+        finally
+        {
+            // No reply can arrive once the loop ends, so every request still waiting fails here.
+            foreach (var tcs in _pending.Values)
+                tcs.TrySetException(new IOException("Recebimento de mensagens encerrado."));
         }
     }
 

@@ -46,6 +46,9 @@ namespace SharpBal
 
         public BalancaDevice()
         {
+            // Until set, LerString and LerPeso wait 2000 ms, as Device.LerSerial does, instead of
+            // the port's infinite default.
+            this.Timeout = 2000;
         }
         public SerialPort GetSerialPort()
         {
@@ -160,8 +163,8 @@ namespace SharpBal
         }
 
         /// <summary>
-        /// Polls ReadExisting until some text arrives or Timeout elapses. Returns only what had
-        /// arrived by then, which may be part of a reply, and returns empty on timeout.
+        /// Polls ReadExisting until the text read holds an ETX or CR, so a reply split across
+        /// events is read whole, or until Timeout elapses, and returns empty on timeout.
         /// </summary>
         internal string LerString()
         {
@@ -171,9 +174,9 @@ namespace SharpBal
 
             var task = Task.Run(() =>
             {
-                while (string.IsNullOrEmpty(resposta) && !tokenSource.Token.IsCancellationRequested)
+                while (resposta.IndexOf((char)Const.ETX) < 0 && resposta.IndexOf((char)Const.CR) < 0 && !tokenSource.Token.IsCancellationRequested)
                 {
-                    resposta = _serial.ReadExisting();
+                    resposta += _serial.ReadExisting();
                 }
                 
                 return resposta;
@@ -261,7 +264,7 @@ namespace SharpBal
             if(resposta.IndexOf((char)Const.ETX) > 0)
                 resposta = resposta.Substring(0, resposta.IndexOf((char)Const.ETX));
             else if(resposta.IndexOf((char)Const.CR) > 0)
-                resposta = resposta.Substring(0, resposta.IndexOf((char)Const.CR) - 1);
+                resposta = resposta.Substring(0, resposta.IndexOf((char)Const.CR));
                 
             if (string.IsNullOrEmpty(resposta))
                 return 0;

@@ -28,8 +28,8 @@ namespace SharpBal.Devices
         /// </summary>
         public virtual string LerString(int timeout, int dataCount)
         {
-            // A new timer is created on every call and is never disposed. _timeout must be reset
-            // by the caller, as LerPeso does.
+            // A new timer is created on every call and disposed once the wait ends, so it can't
+            // fire during a later read. _timeout must be reset by the caller, as LerPeso does.
             this.timeoutPeso = new System.Timers.Timer(timeout);
             this.timeoutPeso.Elapsed += (object sender, ElapsedEventArgs e) => 
             {
@@ -46,10 +46,12 @@ namespace SharpBal.Devices
             }
             while (dataCount > 0 ? this._serial.BytesToRead != dataCount : this._serial.BytesToRead == 0);
 
+            this.timeoutPeso.Dispose();
+
             if (this._serial.BytesToRead > 0)
             {
                 char[] buffer = new char[this._serial.BytesToRead];
-                this._serial.Read(buffer, 0, this._serial.BytesToRead);
+                this._serial.Read(buffer, 0, buffer.Length);
                 return new string(buffer);
             }
 

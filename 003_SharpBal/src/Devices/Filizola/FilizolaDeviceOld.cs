@@ -24,7 +24,7 @@ namespace SharpBal.Devices.Filizola
             if (resposta.IndexOf((char)Const.ETX) > 0)
                 resposta = resposta.Substring(0, resposta.IndexOf((char)Const.ETX));
             else if (resposta.IndexOf((char)Const.CR) > 0)
-                resposta = resposta.Substring(0, resposta.IndexOf((char)Const.CR) - 1);
+                resposta = resposta.Substring(0, resposta.IndexOf((char)Const.CR));
 
             if (string.IsNullOrEmpty(resposta))
                 return 0;

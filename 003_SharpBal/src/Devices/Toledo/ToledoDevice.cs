@@ -7,6 +7,11 @@ namespace SharpBal.Devices.Toledo
 {
     public class ToledoDevice : BalancaDevice 
     {
+        /// <summary>
+        /// Bytes of a frame whose end has not arrived yet, joined with the next event's bytes.
+        /// </summary>
+        private List<byte> _fragmento = new List<byte>();
+
         public ToledoDevice()
         {
             // decimais is set to 100 here, but the overridden handler below divides by 1000 and
@@ -23,6 +28,10 @@ namespace SharpBal.Devices.Toledo
                     int bytesToRead = _serial.BytesToRead;
                     byte[] bytes = new byte[bytesToRead];
                     _serial.Read(bytes, 0, bytesToRead);
+                    _fragmento.AddRange(bytes);
+                    bytes = _fragmento.ToArray();
+                    bytesToRead = bytes.Length;
+                    _fragmento.Clear();
 
                     int stxIndex = Array.FindIndex(bytes, item => item == Const.STX);
                     List<byte> byteValidos = new List<byte>();
@@ -36,7 +45,11 @@ namespace SharpBal.Devices.Toledo
                             int _index = stxIndex + i;
                             
                             if (bytesToRead <= _index)
+                            {
+                                // The frame goes on past what has arrived: kept for the next event.
+                                _fragmento.AddRange(bytes);
                                 break;
+                            }
 
                             if (bytes[_index] == 46 || bytes[_index] == Const.STX)
                                 continue;
@@ -55,6 +68,7 @@ namespace SharpBal.Devices.Toledo
                     if (byteValidos.Count == 5)
                     {
                         decimal result = decimal.Parse(Encoding.ASCII.GetString(byteValidos.ToArray())) / 1000;
+                        _fragmento.Clear();
                         OnReceberPeso(result);
 
                         if (_serial.ReadBufferSize > 0)
