@@ -1,7 +1,6 @@
 using Cybevia.Framework.TCP.TEF.Data;
 using Cybevia.Framework.TCP.TEF.Enums;
 using Cybevia.Framework.TCP.TEF.Events;
-using System.Net.WebSockets;
 using System.Text.Json;
 
 namespace Cybevia.Framework.TCP.TEF;
@@ -18,7 +17,7 @@ public class TefTcpClient
     /// Sent whole to the server by Inicializar, so the properties below must be set before that
     /// call.
     /// </summary>
-    private TefConfig _config = new TefConfig { Modelo = 0 };
+    private TefConfig _config = new TefConfig { Modelo = (int)TefModelo.Nenhum };
 
     public string ClientId { get; } = Guid.NewGuid().ToString();
     public bool IsConnected => _client?.IsConnected ?? false;
@@ -166,7 +165,7 @@ public class TefTcpClient
             QuandoDetectarTransacaoPendente?.Invoke(this, e);
 
             // O handler do Broker espera uma resposta para o LoopUi continuar
-            var parameters = new { RequestId = message.RequestId, statusTransacao = ((int)e.StatusTransacao), cancelado = e.Cancelado };
+            var parameters = new { RequestId = message.RequestId, statusTransacao = (int)e.StatusTransacao, cancelado = e.Cancelado };
             await _client.SendResponse(parameters);
         }
         else
@@ -259,7 +258,7 @@ public class TefTcpClient
         var response = await _client.SendAsync(MODULE, "EfetuarPagamento", parameters, true);
 
         if (response != null)
-            return JsonSerializer.Deserialize<TefResponse<TefACBrTEFResp>>(response.Payload) ?? null;
+            return JsonSerializer.Deserialize<TefResponse<TefACBrTEFResp>>(response.Payload);
 
         // Null when the server sent no response; callers must check before reading Value.
         return null;
@@ -274,7 +273,7 @@ public class TefTcpClient
         var response = await _client.SendAsync(MODULE, "CancelarPagamento", parameters, true);
 
         if (response != null)
-            return JsonSerializer.Deserialize<TefResponse<bool>>(response.Payload) ?? null;
+            return JsonSerializer.Deserialize<TefResponse<bool>>(response.Payload);
 
         return null;
     }

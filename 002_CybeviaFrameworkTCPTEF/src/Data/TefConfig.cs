@@ -1,5 +1,4 @@
 using Cybevia.Framework.TCP.TEF.Enums;
-using System.Reflection.PortableExecutable;
 
 namespace Cybevia.Framework.TCP.TEF.Data
 {

@@ -1,4 +1,3 @@
-using System.Text.Json.Serialization;
 using Cybevia.Framework.TCP.TEF.Enums;
 
 namespace Cybevia.Framework.TCP.TEF.Data;
