@@ -42,21 +42,21 @@ namespace SharpBal.Devices.Toledo
                         // digits, and stopping at ETX or CR.
                         for (var i = 0; i <= 8; i++)
                         {
-                            int _index = stxIndex + i;
+                            int index = stxIndex + i;
                             
-                            if (bytesToRead <= _index)
+                            if (bytesToRead <= index)
                             {
                                 // The frame goes on past what has arrived: kept for the next event.
                                 _fragmento.AddRange(bytes);
                                 break;
                             }
 
-                            if (bytes[_index] == 46 || bytes[_index] == Const.STX)
+                            if (bytes[index] == 46 || bytes[index] == Const.STX)
                                 continue;
 
-                            if (bytes[_index] >= 48 && bytes[_index] <= 57)
+                            if (bytes[index] >= 48 && bytes[index] <= 57)
                                 byteValidos.Add(bytes[stxIndex + i]);
-                            else if (bytes[_index] == Const.ETX || bytes[_index] == Const.CR)
+                            else if (bytes[index] == Const.ETX || bytes[index] == Const.CR)
                                 break;
                         }
                     }
